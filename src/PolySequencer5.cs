@@ -504,6 +504,8 @@ public class PolySequencer5 : MonoBehaviour
         m_seqPolyN[which]--;
       }
     }
+    // keep the selection on a vertex of the new size
+    m_selectedVertex[which] = Mathf.Clamp(m_selectedVertex[which], 0, Mathf.Max(m_seqPolyN[which]-1, 0));
     // update Chuck array
     GetComponent<ChuckSubInstance>().SetInt("_whichPoly", which);
     GetComponent<ChuckSubInstance>().SetInt("_polyType", m_seqType[which]);
@@ -749,7 +751,6 @@ public class PolySequencer5 : MonoBehaviour
   }
 
   void updateBPM(){
-    // This local shadows the bpm field that changeBPM edits.
     float bpm = bpmTextObj.GetComponent<feedbackUI_bpm>().the_bpm;
     GetComponent<ChuckSubInstance>().SetFloat("_bpm", bpm);
   }
@@ -758,13 +759,14 @@ public class PolySequencer5 : MonoBehaviour
   /// Steps by one BPM per key press with no lower or upper limit.
   /// </summary>
   void changeBPM(bool increase){
+    feedbackUI_bpm bpmUI = bpmTextObj.GetComponent<feedbackUI_bpm>();
     if(increase){
-      bpm++;
+      bpmUI.the_bpm++;
     }
     else{
-      bpm--;
+      bpmUI.the_bpm--;
     }
-    GetComponent<ChuckSubInstance>().SetFloat("_bpm", bpm);
+    GetComponent<ChuckSubInstance>().SetFloat("_bpm", bpmUI.the_bpm);
   }
 
   /// <summary>

@@ -6,11 +6,11 @@ public class feedbackUI_bpm : MonoBehaviour
     [SerializeField] private TextMeshProUGUI mText;
     public GameObject sequencer;
     /// <summary>
-    /// PolySequencer4.updateBPM reads this every frame and sends it to ChucK as _bpm.
+    /// PolySequencer5.updateBPM reads this every frame and sends it to ChucK as _bpm.
     /// </summary>
     public float the_bpm = 80f;
 
-    private PolySequencer4 seq_script;
+    private PolySequencer5 seq_script;
 
     void Start()
     {
@@ -28,14 +28,14 @@ public class feedbackUI_bpm : MonoBehaviour
     /// </summary>
     public void incBPM()
     {
-        seq_script = sequencer.GetComponent<PolySequencer4>();
+        seq_script = sequencer.GetComponent<PolySequencer5>();
         the_bpm += 1;
         seq_script.GetComponent<ChuckSubInstance>().SetFloat("_bpm", the_bpm);
     }
 
     public void decBPM()
     {
-        seq_script = sequencer.GetComponent<PolySequencer4>();
+        seq_script = sequencer.GetComponent<PolySequencer5>();
         the_bpm -= 1;
         seq_script.GetComponent<ChuckSubInstance>().SetFloat("_bpm", the_bpm);
     }

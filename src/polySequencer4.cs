@@ -160,7 +160,7 @@ public class PolySequencer4 : MonoBehaviour
     void InitAudio()
     {
         GetComponent<ChuckSubInstance>().RunFile("seq.ck", true);
-        // 6 sync to current position – normalized [0, 1]
+        // 6 sync to current position – the place in the bar, in beats from 0 up to 4
         m_ckCurrentPosition = gameObject.AddComponent<ChuckFloatSyncer>();
         // Each syncer polls one ChucK global. _currentV0 to _currentV7 give one per polygon,
         // matching num_poly = 8.
@@ -706,15 +706,16 @@ public class PolySequencer4 : MonoBehaviour
     /// </summary>
     void changeBPM(bool increase) 
     {
+        feedbackUI_bpm bpmUI = bpmTextObj.GetComponent<feedbackUI_bpm>();
         if(increase)
         {
-            bpm += 1;
+            bpmUI.the_bpm += 1;
         }
         else
         {
-            bpm -= 1;
+            bpmUI.the_bpm -= 1;
         }
-        GetComponent<ChuckSubInstance>().SetFloat("_bpm", bpm);
+        GetComponent<ChuckSubInstance>().SetFloat("_bpm", bpmUI.the_bpm);
     }
 
     //ToggleButtons
