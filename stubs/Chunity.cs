@@ -47,36 +47,34 @@ public class ChuckSubInstance : MonoBehaviour
   }
 }
 
-public class ChuckIntSyncer : MonoBehaviour
+/// <summary>What both syncers share: the instance and the global they follow.</summary>
+public class ChuckSyncer : MonoBehaviour
 {
   ChuckSubInstance instance;
   string variableName;
 
-  public void SyncInt(ChuckSubInstance chuck, string variable)
+  protected void Sync(ChuckSubInstance chuck, string variable)
   {
     instance = chuck;
     variableName = variable;
   }
 
-  public int GetCurrentValue()
+  protected object Current()
   {
-    return instance.globals.TryGetValue(variableName, out object v) ? System.Convert.ToInt32(v) : 0;
+    return instance.globals.TryGetValue(variableName, out object v) ? v : 0;
   }
 }
 
-public class ChuckFloatSyncer : MonoBehaviour
+public class ChuckIntSyncer : ChuckSyncer
 {
-  ChuckSubInstance instance;
-  string variableName;
+  public void SyncInt(ChuckSubInstance chuck, string variable) { Sync(chuck, variable); }
 
-  public void SyncFloat(ChuckSubInstance chuck, string variable)
-  {
-    instance = chuck;
-    variableName = variable;
-  }
+  public int GetCurrentValue() { return System.Convert.ToInt32(Current()); }
+}
 
-  public float GetCurrentValue()
-  {
-    return instance.globals.TryGetValue(variableName, out object v) ? System.Convert.ToSingle(v) : 0f;
-  }
+public class ChuckFloatSyncer : ChuckSyncer
+{
+  public void SyncFloat(ChuckSubInstance chuck, string variable) { Sync(chuck, variable); }
+
+  public float GetCurrentValue() { return System.Convert.ToSingle(Current()); }
 }

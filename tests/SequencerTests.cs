@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -77,27 +78,11 @@ public class SequencerTests
     Assert.Contains("ChucK editVertex(_whichPoly=0 _whichV=0 _editPitch=57 _editRate=1 _editGain=0.11", screen);
     Assert.Contains("P0: (10, 5, -0)x2.2", screen);
     Assert.Contains("Gain: 0.099", s.Run("S"));
-    for (int i = 0; i < 12; i++)
-    {
-      screen = s.Run("Q");
-    }
-    Assert.Contains("Rate: 2.5\"", screen);
-    for (int i = 0; i < 40; i++)
-    {
-      screen = s.Run("E");
-    }
-    Assert.Contains("Rate: 0.1\"", screen);
-    for (int i = 0; i < 25; i++)
-    {
-      screen = s.Run("F");
-    }
-    Assert.Contains("Pitch: 36\"", screen);
-    for (int i = 0; i < 70; i++)
-    {
-      screen = s.Run("G");
-    }
-    Assert.Contains("Pitch: 96\"", screen);
-    Assert.Contains("_editPitch=96 _editRate=0.1", screen);
+    Assert.Contains("Rate: 2.5\"", Type(s, Enumerable.Repeat("Q", 12).ToArray()));
+    Assert.Contains("Rate: 0.1\"", Type(s, Enumerable.Repeat("E", 40).ToArray()));
+    Assert.Contains("Pitch: 36\"", Type(s, Enumerable.Repeat("F", 25).ToArray()));
+    Assert.Contains("Pitch: 96\"", Type(s, Enumerable.Repeat("G", 70).ToArray()));
+    Assert.Contains("_editPitch=96 _editRate=0.1", s.Run("G"));
   }
 
   [Fact]
