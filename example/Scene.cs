@@ -189,9 +189,9 @@ public class Scene
                                                .SelectMany(o => o.components.OfType<MonoBehaviour>()).ToList();
     foreach (string step in new[] { "Awake", "Start", "Update" })
     {
+      HashSet<MonoBehaviour> done = step == "Awake" ? awoken : step == "Start" ? started : null;
       foreach (MonoBehaviour b in live)
       {
-        HashSet<MonoBehaviour> done = step == "Awake" ? awoken : step == "Start" ? started : null;
         MethodInfo m = b.GetType().GetMethod(step, Members);
         if ((done == null || done.Add(b)) && m != null && GameObject.scene.Contains(b.gameObject))
         {
