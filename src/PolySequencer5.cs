@@ -28,8 +28,8 @@ public class PolySequencer5 : MonoBehaviour
   int num_poly = 8;
   GameObject[][] m_polygons;
   Renderer m_renderer;
-  Color base_color = Color.HSVToRGB(135f, 5f, 75f);
-  Color flash_color = Color.HSVToRGB(135f, 80f, 75f);
+  Color base_color = Color.HSVToRGB(135f/360f, 0.05f, 0.75f);
+  Color flash_color = Color.HSVToRGB(135f/360f, 0.8f, 0.75f);
 
   // visual parameters
   public float r = 10f; // radius
@@ -204,7 +204,7 @@ public class PolySequencer5 : MonoBehaviour
                                              sizeScale*m_seqGain[i][j],
                                              sizeScale*m_seqGain[i][j]);
         Renderer rend = o.GetComponent<Renderer>();
-        Color baseColor = Color.HSVToRGB(135f, 5f, 75f);
+        Color baseColor = Color.HSVToRGB(135f/360f, 0.05f, 0.75f);
         baseColor *= intensity; // MAX HDR!
         rend.material.color = baseColor;
         m_polygons[i][j] = o;
@@ -561,6 +561,9 @@ public class PolySequencer5 : MonoBehaviour
       GameObject o = (GameObject)Instantiate(the_vertexPrefab,
                      new Vector3((float)(x), y, (float)(z)),
                      Quaternion.Euler(0f,180f,0f));
+      o.transform.localScale = new Vector3(sizeScale*m_seqGain[which][j],
+                                           sizeScale*m_seqGain[which][j],
+                                           sizeScale*m_seqGain[which][j]);
       m_polygons[which][j] = o;
     }
 
@@ -622,6 +625,9 @@ public class PolySequencer5 : MonoBehaviour
   /// </summary>
   void AdjustPitch(int whichP, int whichV, bool isLeft)
   {
+    if(m_seqPolyN[whichP] == 0){
+      return;
+    }
     if(!isLeft){
       m_seqPitch[whichP][whichV]++;
       if(m_seqPitch[whichP][whichV] > 96)
@@ -655,6 +661,9 @@ public class PolySequencer5 : MonoBehaviour
   /// </summary>
   void AdjustRate(int whichP, int whichV, bool isLeft)
   {
+    if(m_seqPolyN[whichP] == 0){
+      return;
+    }
     if(!isLeft){
       m_seqRate[whichP][whichV] *= 0.9f;
       if(m_seqRate[whichP][whichV] < 0.1f )
@@ -689,6 +698,9 @@ public class PolySequencer5 : MonoBehaviour
   /// </summary>
   void AdjustGain(int whichP, int whichV, bool isUp)
   {
+    if(m_seqPolyN[whichP] == 0){
+      return;
+    }
     if(isUp){
       m_seqGain[whichP][whichV] *= 1.1f;
       if(m_seqGain[whichP][whichV] > 1f)

@@ -28,8 +28,8 @@ public class PolySequencer4 : MonoBehaviour
 
     [SerializeField] private GameObject bpmTextObj;
 
-    Color base_color = Color.HSVToRGB(135, 5, 75);
-    Color flash_color = Color.HSVToRGB(135, 80, 75);
+    Color base_color = Color.HSVToRGB(135 / 360f, 0.05f, 0.75f);
+    Color flash_color = Color.HSVToRGB(135 / 360f, 0.8f, 0.75f);
 
     /// <summary>
     /// The innermost ring radius. For example, ring 3 sits at 10 + 5 * 3 = 25.
@@ -150,7 +150,7 @@ public class PolySequencer4 : MonoBehaviour
                 // The uniform scale follows gain. For example, 20 * 0.1 gives a scale of 2.
                 vertex.transform.localScale = new Vector3(sizeScale * m_seqGain[i][j], sizeScale * m_seqGain[i][j], sizeScale * m_seqGain[i][j]);
                 Renderer rend = vertex.GetComponent<Renderer>();
-                Color color = Color.HSVToRGB(135, 5, 75);
+                Color color = Color.HSVToRGB(135 / 360f, 0.05f, 0.75f);
                 color *= intensity;
                 rend.material.color = color;
                 m_polygons[i][j] = vertex;
@@ -434,6 +434,7 @@ public class PolySequencer4 : MonoBehaviour
             if (m_seqPolyN[which] == 8)
             {
                 m_seqPolyN[which] = 8;
+                return;
             }
             else
             {
@@ -514,6 +515,7 @@ public class PolySequencer4 : MonoBehaviour
                                 h + 0.0f, // y 
                                 (r + spread * which) * Mathf.Sin(j * angle * -1)), // z
                                 Quaternion.Euler(0, 180, 0));
+            vertex.transform.localScale = new Vector3(sizeScale * m_seqGain[which][j], sizeScale * m_seqGain[which][j], sizeScale * m_seqGain[which][j]);
 
             m_polygons[which][j] = vertex;
         }
@@ -561,6 +563,10 @@ public class PolySequencer4 : MonoBehaviour
     /// </summary>
     void AdjustRate(int whichP, int whichV, bool isLeft)
     {
+        if (m_seqPolyN[whichP] == 0)
+        {
+            return;
+        }
         if (isLeft == false)
         {
             m_seqRate[whichP][whichV] *= 0.90f;
@@ -593,6 +599,10 @@ public class PolySequencer4 : MonoBehaviour
     /// </summary>
     void AdjustGain(int whichP, int whichV, bool isUp)
     {
+        if (m_seqPolyN[whichP] == 0)
+        {
+            return;
+        }
         if (isUp == true)
         {
             m_seqGain[whichP][whichV] *= 1.1f;
@@ -667,14 +677,14 @@ public class PolySequencer4 : MonoBehaviour
             if (i == currentVertex)
             {
                 Renderer rend = m_polygons[whichP][currentVertex].GetComponent<Renderer>();
-                Color color = Color.HSVToRGB(135, 80, 75);
+                Color color = Color.HSVToRGB(135 / 360f, 0.8f, 0.75f);
                 intensity = 6;
                 rend.material.color = color * intensity;
             }
             else
             {
                 Renderer rend = m_polygons[whichP][i].GetComponent<Renderer>();
-                Color color = Color.HSVToRGB(135, 5, 75);
+                Color color = Color.HSVToRGB(135 / 360f, 0.05f, 0.75f);
                 intensity = 5;
                 rend.material.color = color * intensity;
             }

@@ -73,6 +73,9 @@ public class SequencerTests
   public void WSQEFGEditTheSelectedVertexWithinTheirClamps()
   {
     Scene s = new Scene();
+    string empty = string.Concat(new[] { "W", "S", "Q", "E", "F", "G", "A", "W" }.Select(s.Run));
+    Assert.DoesNotContain("Exception", empty);
+    Assert.DoesNotContain("editVertex", empty);
     string screen = Type(s, "Up", "W");
     Assert.Contains("\"Vertex #0 of Polygon # 0 was edited: /  Gain: 0.11000001\"", screen);
     Assert.Contains("ChucK editVertex(_whichPoly=0 _whichV=0 _editPitch=57 _editRate=1 _editGain=0.11", screen);
@@ -205,6 +208,7 @@ public class SequencerTests
     Scene s = new Scene("PolySequencer4");
     Assert.EndsWith("seq.ck", s.chuck.ranFile);
     Assert.NotNull(s.chuck.ranCode);
+    Assert.DoesNotContain("Exception", string.Concat(new[] { "W", "S", "Q", "E" }.Select(s.Run)));
     string screen = s.Run("Up");
     Assert.Contains("\"Polygon #0 size changed to: 1\"", screen);
     Assert.Contains("ChucK changeN(_whichPoly=0 _N=1)", screen);
