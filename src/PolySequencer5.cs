@@ -179,7 +179,7 @@ public class PolySequencer5 : MonoBehaviour
     // visual init
     m_polygons = new GameObject[num_poly][];
     // add halo
-    halo = (GameObject)Instantiate(halo_pf,
+    halo = Instantiate(halo_pf,
                        new Vector3(0f,0f,0f),
                        Quaternion.identity);
     // set halo to off by default
@@ -192,12 +192,12 @@ public class PolySequencer5 : MonoBehaviour
       {
         // Vertex j sits at angle -j*2π/N on a ring of radius r+spread*i; with the defaults, ring 0
         // has radius 10 and ring 7 has radius 45.
-        float angle = 2 * Mathf.PI / (float)m_seqPolyN[i];
-        float x = ((float)(r+spread*i)) * Mathf.Cos(-1*angle*(float)j);
+        float angle = 2 * Mathf.PI / m_seqPolyN[i];
+        float x = (r+spread*i) * Mathf.Cos(-1*angle*j);
         float y = h;
-        float z = ((float)(r+spread*i)) * Mathf.Sin(-1*angle*(float)j);
-        GameObject o = (GameObject)Instantiate(the_vertexPrefab,
-                       new Vector3((float)(x), y, (float)(z)),
+        float z = (r+spread*i) * Mathf.Sin(-1*angle*j);
+        GameObject o = Instantiate(the_vertexPrefab,
+                       new Vector3(x, y, z),
                        Quaternion.Euler(0f,180f,0f));
         // Size follows gain; the default gain of 0.1 gives a scale of 2.
         o.transform.localScale = new Vector3(sizeScale*m_seqGain[i][j],
@@ -388,7 +388,7 @@ public class PolySequencer5 : MonoBehaviour
       Vector3[] positions = new Vector3[m_seqPolyN[i]];
       // With N=0 this divides by zero, but the loop below then never runs and positions stays
       // empty.
-      float angle = 2 * Mathf.PI / (float)m_seqPolyN[i];
+      float angle = 2 * Mathf.PI / m_seqPolyN[i];
       for( int j = 0; j < m_seqPolyN[i]; j++)
       {
 
@@ -397,22 +397,22 @@ public class PolySequencer5 : MonoBehaviour
         // The vertex index is multiplied into the phase, so vertex j turns j times as fast and
         // vertex 0 stays fixed. With N=4 and a position of 1, the factor is 1 and the static
         // layout comes back.
-        float x = ((float)(r+spread*i)) * Mathf.Cos(-1*angle*(float)j*m_ckCurrentPosition.GetCurrentValue()*(float)m_seqPolyN[i]*0.25f);
+        float x = (r+spread*i) * Mathf.Cos(-1*angle*j*m_ckCurrentPosition.GetCurrentValue()*m_seqPolyN[i]*0.25f);
         float y = h;
-        float z = ((float)(r+spread*i)) * Mathf.Sin(-1*angle*(float)j*m_ckCurrentPosition.GetCurrentValue()*(float)m_seqPolyN[i]*0.25f);
-        positions[j] = new Vector3((float)(x), y, (float)(z));
+        float z = (r+spread*i) * Mathf.Sin(-1*angle*j*m_ckCurrentPosition.GetCurrentValue()*m_seqPolyN[i]*0.25f);
+        positions[j] = new Vector3(x, y, z);
         m_polygons[i][j].transform.position =
             positions[j];
         }
         else{
           // The whole ring turns rigidly by (2π/N)·pos·N·0.25 = π/2·pos, which is a quarter turn
           // per unit of position whatever N is.
-          float x = ((float)(r+spread*i)) * Mathf.Cos(-1*angle*(float)j -
-              angle*(m_ckCurrentPosition.GetCurrentValue()*(float)m_seqPolyN[i]*0.25f));
+          float x = (r+spread*i) * Mathf.Cos(-1*angle*j -
+              angle*(m_ckCurrentPosition.GetCurrentValue()*m_seqPolyN[i]*0.25f));
           float y = h;
-          float z = ((float)(r+spread*i)) * Mathf.Sin(-1*angle*(float)j -
-              angle*(m_ckCurrentPosition.GetCurrentValue()*(float)m_seqPolyN[i]*0.25f));
-          positions[j] = new Vector3((float)(x), y, (float)(z));
+          float z = (r+spread*i) * Mathf.Sin(-1*angle*j -
+              angle*(m_ckCurrentPosition.GetCurrentValue()*m_seqPolyN[i]*0.25f));
+          positions[j] = new Vector3(x, y, z);
           m_polygons[i][j].transform.position =
               positions[j];
         }
@@ -442,7 +442,7 @@ public class PolySequencer5 : MonoBehaviour
       {
         halo.SetActive(true);
         halo.transform.position = new Vector3(0,0,0);
-        halo.transform.localScale = new Vector3((spread*(float)m_selectedPoly+r)*0.5f, 1f, (spread*(float)m_selectedPoly+r)*0.5f);
+        halo.transform.localScale = new Vector3((spread*m_selectedPoly+r)*0.5f, 1f, (spread*m_selectedPoly+r)*0.5f);
         var main = halo_ps.main;
         main.startSize = 0.5f;
         main.startLifetime = 1f;
@@ -554,12 +554,12 @@ public class PolySequencer5 : MonoBehaviour
     m_polygons[which] = new GameObject[m_seqPolyN[which]];
     for( int j = 0; j < m_seqPolyN[which]; j++)
     {
-      float angle = 2 * Mathf.PI / (float)m_seqPolyN[which];
-      float x = ((float)(r+spread*which)) * Mathf.Cos(-1*angle*(float)j);
+      float angle = 2 * Mathf.PI / m_seqPolyN[which];
+      float x = (r+spread*which) * Mathf.Cos(-1*angle*j);
       float y = h;
-      float z = ((float)(r+spread*which)) * Mathf.Sin(-1*angle*(float)j);
-      GameObject o = (GameObject)Instantiate(the_vertexPrefab,
-                     new Vector3((float)(x), y, (float)(z)),
+      float z = (r+spread*which) * Mathf.Sin(-1*angle*j);
+      GameObject o = Instantiate(the_vertexPrefab,
+                     new Vector3(x, y, z),
                      Quaternion.Euler(0f,180f,0f));
       o.transform.localScale = new Vector3(sizeScale*m_seqGain[which][j],
                                            sizeScale*m_seqGain[which][j],
@@ -734,7 +734,7 @@ public class PolySequencer5 : MonoBehaviour
   void FlashVertex(int i, int j, float pos)
   {
     Renderer rend = m_polygons[i][j].GetComponent<Renderer>();
-    if(4*j == Mathf.Round(((float)m_seqPolyN[i])*pos))
+    if(4*j == Mathf.Round(m_seqPolyN[i]*pos))
     {
       rend.material.color *= intensity; // MAX HDR!
     }
@@ -753,7 +753,7 @@ public class PolySequencer5 : MonoBehaviour
     }
 
     // Vertex j brightens when round(N·pos) equals 4j; for example, N=4 and pos=1 lights vertex 1.
-    if(4*j == Mathf.Round(((float)m_seqPolyN[i])*pos))
+    if(4*j == Mathf.Round(m_seqPolyN[i]*pos))
     {
       rend.material.SetColor("_EmissionColor", color_key[idx]*intensity);
     }

@@ -14,8 +14,6 @@ public class feedbackUI_bpm : MonoBehaviour
 
     void Start()
     {
-        var text = gameObject.GetComponent<TextMeshProUGUI>();
-        var ps = sequencer.GetComponent<PolySequencer4>();
     }
 
     void Update()

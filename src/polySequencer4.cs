@@ -502,7 +502,7 @@ public class PolySequencer4 : MonoBehaviour
         {
             // Destroy takes effect at the end of the frame. The replacements are created at their
             // base positions, and Update moves them on the next frame.
-            Destroy(v as GameObject);
+            Destroy(v);
         }
 
         // re-position all other vertices
@@ -669,8 +669,6 @@ public class PolySequencer4 : MonoBehaviour
     /// </summary>
     void flashCurrentV(int whichP, int currentVertex)
     {
-        GameObject obj = m_polygons[whichP][currentVertex];
-
         for (int i = 0; i < m_seqPolyN[whichP]; i++)
         {
 
