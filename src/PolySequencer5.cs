@@ -22,8 +22,7 @@ public class PolySequencer5 : MonoBehaviour
   public InputField mainInputField;
 
   /// <summary>
-  /// Must stay in step with the eight vertex syncers, the _currentV0.._currentV7 globals and the
-  /// fixed eight-slot currentVertices.
+  /// Must stay in step with the eight vertex syncers and the _currentV0.._currentV7 globals.
   /// </summary>
   int num_poly = 8;
   GameObject[][] m_polygons;
@@ -373,7 +372,7 @@ public class PolySequencer5 : MonoBehaviour
     // feedbackUI_bpm.
     updateBPM();
     // update model data
-    currentVertices = new int[8];
+    currentVertices = new int[num_poly];
     currentVertices[0] = m_ckCurrentVertex0.GetCurrentValue();
     currentVertices[1] = m_ckCurrentVertex1.GetCurrentValue();
     currentVertices[2] = m_ckCurrentVertex2.GetCurrentValue();

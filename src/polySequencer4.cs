@@ -318,7 +318,7 @@ public class PolySequencer4 : MonoBehaviour
         updateBPM();
 
         // Index i holds the current vertex that ChucK reports for polygon i.
-        currentVertices = new int[8];
+        currentVertices = new int[num_poly];
         currentVertices[0] = m_ckCurrentVertex0.GetCurrentValue();
         currentVertices[1] = m_ckCurrentVertex1.GetCurrentValue();
         currentVertices[2] = m_ckCurrentVertex2.GetCurrentValue();
