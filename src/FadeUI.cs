@@ -5,10 +5,6 @@ public class FadeUI : MonoBehaviour
     [SerializeField] private bool showUI = true;
     [SerializeField] private CanvasGroup UIGroup;
 
-    /// <summary>
-    /// While UIGroup is fully hidden the timer runs. After 10 s, UIGroup2 fades out at 0.25 per
-    /// second, about 4 s from full.
-    /// </summary>
     private void Update()
     {
         if (Input.GetKeyDown(KeyCode.I))

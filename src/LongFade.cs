@@ -6,6 +6,10 @@ public class LongFade : MonoBehaviour
     [SerializeField] private CanvasGroup UIGroup2;
     private float timer;
 
+    /// <summary>
+    /// While UIGroup is fully hidden the timer runs. After 10 s, UIGroup2 fades out at 0.25 per
+    /// second, about 4 s from full.
+    /// </summary>
     void Update()
     {
         if (UIGroup.alpha == 0f)

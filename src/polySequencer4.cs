@@ -160,7 +160,7 @@ public class PolySequencer4 : MonoBehaviour
     void InitAudio()
     {
         GetComponent<ChuckSubInstance>().RunFile("seq.ck", true);
-        // 6 sync to current position – the place in the bar, in beats from 0 up to 4
+        // sync to current position – the place in the bar, in beats from 0 up to 4
         m_ckCurrentPosition = gameObject.AddComponent<ChuckFloatSyncer>();
         // Each syncer polls one ChucK global. _currentV0 to _currentV7 give one per polygon,
         // matching num_poly = 8.
