@@ -203,9 +203,7 @@ public class PolySequencer5 : MonoBehaviour
                                              sizeScale*m_seqGain[i][j],
                                              sizeScale*m_seqGain[i][j]);
         Renderer rend = o.GetComponent<Renderer>();
-        Color baseColor = Color.HSVToRGB(135f/360f, 0.05f, 0.75f);
-        baseColor *= intensity; // MAX HDR!
-        rend.material.color = baseColor;
+        rend.material.color = base_color * intensity; // MAX HDR!
         m_polygons[i][j] = o;
       }
     }

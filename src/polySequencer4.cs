@@ -150,9 +150,7 @@ public class PolySequencer4 : MonoBehaviour
                 // The uniform scale follows gain. For example, 20 * 0.1 gives a scale of 2.
                 vertex.transform.localScale = new Vector3(sizeScale * m_seqGain[i][j], sizeScale * m_seqGain[i][j], sizeScale * m_seqGain[i][j]);
                 Renderer rend = vertex.GetComponent<Renderer>();
-                Color color = Color.HSVToRGB(135 / 360f, 0.05f, 0.75f);
-                color *= intensity;
-                rend.material.color = color;
+                rend.material.color = base_color * intensity;
                 m_polygons[i][j] = vertex;
             }
         }
@@ -675,16 +673,14 @@ public class PolySequencer4 : MonoBehaviour
             if (i == currentVertex)
             {
                 Renderer rend = m_polygons[whichP][currentVertex].GetComponent<Renderer>();
-                Color color = Color.HSVToRGB(135 / 360f, 0.8f, 0.75f);
                 intensity = 6;
-                rend.material.color = color * intensity;
+                rend.material.color = flash_color * intensity;
             }
             else
             {
                 Renderer rend = m_polygons[whichP][i].GetComponent<Renderer>();
-                Color color = Color.HSVToRGB(135 / 360f, 0.05f, 0.75f);
                 intensity = 5;
-                rend.material.color = color * intensity;
+                rend.material.color = base_color * intensity;
             }
         }
     }
